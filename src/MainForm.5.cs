@@ -1,0 +1,45 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+
+namespace LanreNia
+{
+    public partial class MainForm : Form
+    {
+        
+
+// ==========================================
+        // DIRECT NATIVE COM BURNER ENGINE (Zero External EXEs)
+        // ==========================================
+        public static partial class NativeDiscBurner
+        {
+            public static List<BurnerDriveInfo> GetPhysicalBurners()
+            {
+                var results = new List<BurnerDriveInfo>(); try
+                {
+                    Type? masterType = Type.GetTypeFromProgID("IMAPI2.MsftDiscMaster2") as Type; if (masterType == null) return results;
+                    dynamic master = Activator.CreateInstance(masterType)!;
+                    Type? recType = Type.GetTypeFromProgID("IMAPI2.MsftDiscRecorder2") as Type;
+                    foreach (dynamic uid in master)
+                    {
+                        string uniqueId = (string)uid;
+                        try
+                        {
+                            dynamic tempRec = Activator.CreateInstance(recType!)!;
+                            tempRec.InitializeDiscRecorder(uniqueId);
+                            string volPath = "";
+                            dynamic vols = tempRec.VolumePathNames;
+                            if (vols != null && vols.Length > 0) volPath = vols[0];
+                            if (string.IsNullOrEmpty(volPath)) continue;
+                            string hwid = ((string?)tempRec.VendorId ?? "") + " " + ((string?)tempRec.ProductId ?? "");
+                            hwid = hwid.Trim();
+                            if (hwid.IndexOf("Virtual", StringComparison.OrdinalIgnoreCase) >= 0 || hwid.IndexOf("VBOX", StringComparison.OrdinalIgnoreCase) >= 0 || hwid.IndexOf("RAM", StringComparison.OrdinalIgnoreCase) >= 0) continue;
+                            results.Add(new BurnerDriveInfo { UniqueID = uniqueId, DriveLetter = volPath, ProductID = hwid });
+                        } catch { }
+                    }
+                } catch { }
+                return results;
+            }
+        }
+    }
+}
