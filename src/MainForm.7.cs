@@ -174,7 +174,9 @@ namespace LanreNia
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
+#if NETCOREAPP
             Application.SetHighDpiMode(HighDpiMode.SystemAware);
+#endif
         }
     }
 }
