@@ -194,7 +194,7 @@ namespace LanreNia
             txtEditSteamID.Text = File.Exists(profileDir + "steam_id.txt") ? File.ReadAllText(profileDir + "steam_id.txt").Trim() : "";
 
             picEditIconPreview.Image?.Dispose();
-            picEditIconPreview.Image = File.Exists(profileDir + "icon.ico") ? LoadImageUnlocked(profileDir + "icon.ico") : null;
+            try { picEditIconPreview.Image = File.Exists(profileDir + "icon.ico") ? LoadImageUnlocked(profileDir + "icon.ico") : null; } catch { picEditIconPreview.Image = null; }
             picEditArtPreview.Image?.Dispose();
             picEditArtPreview.Image = File.Exists(profileDir + "custom_bg.jpg") ? LoadImageUnlocked(profileDir + "custom_bg.jpg") : null;
 
