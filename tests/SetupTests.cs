@@ -31,6 +31,7 @@ namespace ArcadeBoxArchive.Tests
         public void GenerateIsoExtractsTheMasterTemplateAndRemembersTheFolder()
         {
             using var ui = new Ui();
+            File.Delete(Ui.Temp + "master.iso");
             ui.Click("btnGenerateISO", Ui.Temp + "master.iso", DialogResult.OK);
 
             string template = Ui.DataFolder + "MasterTemplate/";

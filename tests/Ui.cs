@@ -21,9 +21,9 @@ namespace ArcadeBoxArchive.Tests
         private readonly Queue<object> answers = new Queue<object>();
         private readonly System.Windows.Forms.Timer answerer = new System.Windows.Forms.Timer { Interval = 50 };
 
-        public Ui(Action<string>? seedDataFolder = null)
+        public Ui(Action<string>? seedDataFolder = null, bool keepData = false)
         {
-            if (Directory.Exists(DataFolder)) Directory.Delete(DataFolder, true);
+            if (Directory.Exists(DataFolder) && !keepData) Directory.Delete(DataFolder, true);
             Directory.CreateDirectory(DataFolder);
             Directory.CreateDirectory(Temp);
             seedDataFolder?.Invoke(DataFolder);
