@@ -432,7 +432,8 @@ namespace LanreNia
             string url = SupabaseService.SupabaseUrl + "/purchase?email=" + Uri.EscapeDataString(currentAccount);
             try
             {
-                Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+                // Mono cannot shell-execute a URL, so there the address goes to xdg-open, the desktop's default browser
+                Process.Start(Environment.OSVersion.Platform == PlatformID.Unix ? new ProcessStartInfo("xdg-open", "\"" + url + "\"") : new ProcessStartInfo(url) { UseShellExecute = true });
             }
             catch (Exception ex)
             {
