@@ -48,6 +48,7 @@ namespace ArcadeBoxArchive.Tests
             using var ui = SignedIn("Guest", CloudUrl);
             ui.Click("btnSwitchAccount", "new@arcade.test", "secret-1", DialogResult.Yes, "neo");
             ui.WaitFor(() => ui.Text("lblHeaderUser") == "new@arcade.test");
+            Assert.StartsWith("Password", ui.Dialogs[1]);
             Assert.Equal("Tokens: 1", ui.Text("lblHeaderTokens"));
             Assert.Equal("new@arcade.test", File.ReadAllText(Ui.DataFolder + "last_account.dat"));
             string profile = Send("GET", "/rest/v1/profiles?email=eq.new%40arcade.test");

@@ -20,11 +20,19 @@ namespace ArcadeBoxArchive.Tests
                 Directory.CreateDirectory(Ui.Account("Guest"));
                 File.WriteAllText(Ui.Account("Guest") + "tokens.dat", tokens.ToString());
             });
-            ui.Click("btnTabSetup");
-            ComboBox drives = ui.Get<ComboBox>("cmbDriveSelector");
-            drives.SelectedItem = drives.Items.Cast<string>().Single(d => d.StartsWith("/E:"));
-            ui.Click("btnScanDrive", answers);
-            return ui;
+            try
+            {
+                ui.Click("btnTabSetup");
+                ComboBox drives = ui.Get<ComboBox>("cmbDriveSelector");
+                drives.SelectedItem = drives.Items.Cast<string>().Single(d => d.StartsWith("/E:"));
+                ui.Click("btnScanDrive", answers);
+                return ui;
+            }
+            catch
+            {
+                ui.Dispose();
+                throw;
+            }
         }
 
         [Fact]
