@@ -83,7 +83,6 @@ namespace LanreNia
             }
 
             notifyIcon.Icon = SystemIcons.Application;
-            UpdateUserHeaderUI();
             SwitchTab("LIBRARY");
             StartFloppyDriveMonitor();
             AutoApplyExplorerCustomizationsForMountedDrives();
