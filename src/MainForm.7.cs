@@ -121,15 +121,7 @@ namespace LanreNia
                                     if (images.Length > 0)
                                     {
                                         string img = images[0];
-                                        string psCommand = "Mount-DiskImage -LiteralPath '" + EscapePowerShellSingleQuoted(img) + "' -StorageType ISO -ErrorAction SilentlyContinue";
-                                        string encodedCommand = Convert.ToBase64String(System.Text.Encoding.Unicode.GetBytes(psCommand));
-                                        var ps = new ProcessStartInfo("powershell.exe", "-NoProfile -NonInteractive -ExecutionPolicy Bypass -WindowStyle Hidden -EncodedCommand " + encodedCommand)
-                                        {
-                                            UseShellExecute = true,
-                                            WindowStyle = ProcessWindowStyle.Hidden
-                                        };
-                                        using var proc = Process.Start(ps);
-                                        proc?.WaitForExit(5000);
+                                        RunHiddenPowerShell("Mount-DiskImage -LiteralPath '" + EscapePowerShellSingleQuoted(img) + "' -StorageType ISO -ErrorAction SilentlyContinue");
                                     }
                                 }
                                 else if (!isReady)
