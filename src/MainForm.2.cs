@@ -7,7 +7,7 @@ using System.Windows.Forms;
 namespace LanreNia {
     public partial class MainForm : Form {
         private string PromptDialogInput(string caption, string promptText) {
-            Form prompt = new Form() {
+            using Form prompt = new Form() {
                 Width = 380, Height = 170,
                 FormBorderStyle = FormBorderStyle.FixedDialog,
                 Text = caption,
@@ -37,7 +37,7 @@ namespace LanreNia {
         private void btnEditBrowseIcon_Click(object sender, EventArgs e) {
             BrowseFile(txtEditIconPath, "Image Files|*.jpg;*.png;*.ico");
             if (File.Exists(txtEditIconPath.Text)) {
-                try { picEditIconPreview.Image = Image.FromFile(txtEditIconPath.Text); } catch {}
+                try { Image icon = LoadImageUnlocked(txtEditIconPath.Text); picEditIconPreview.Image?.Dispose(); picEditIconPreview.Image = icon; } catch {}
             }
         }
 

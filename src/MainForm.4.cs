@@ -2,8 +2,8 @@
  * Builds an ISO image of a folder through the IMAPI2 file-system image COM object and copies the
  * result into a file on disk. CreateIso checks the folder, creates the image object by ProgID,
  * fills it from the folder, then streams the finished image into the destination file. Every COM
- * object it touches is released in finally blocks, from the innermost outward. The static fields
- * hold form-wide state shared by all instances.
+ * object it touches is released, in finally blocks or before an error is thrown, from the innermost
+ * outward. The static fields hold form-wide state shared by all instances.
  */
 using System;
 using System.Collections.Generic;
@@ -86,12 +86,15 @@ namespace LanreNia
 
                     if (resultStream == null)
                     {
+                        System.Runtime.InteropServices.Marshal.FinalReleaseComObject(fsiResult);
                         throw new System.InvalidOperationException("Failed to generate the image stream from IMAPI2.");
                     }
 
                     int hr = SHCreateStreamOnFile(destinationIsoPath, 0x1001, out var outStream);
                     if (hr != 0 || outStream == null)
                     {
+                        System.Runtime.InteropServices.Marshal.FinalReleaseComObject(resultStream);
+                        System.Runtime.InteropServices.Marshal.FinalReleaseComObject(fsiResult);
                         throw new System.Runtime.InteropServices.MarshalDirectiveException($"Failed to create destination file. HRESULT: {hr:X}");
                     }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 namespace LanreNia
@@ -23,9 +24,10 @@ namespace LanreNia
                     foreach (dynamic uid in master)
                     {
                         string uniqueId = (string)uid;
+                        dynamic? tempRec = null;
                         try
                         {
-                            dynamic tempRec = Activator.CreateInstance(recType!)!;
+                            tempRec = Activator.CreateInstance(recType!)!;
                             tempRec.InitializeDiscRecorder(uniqueId);
                             string volPath = "";
                             dynamic vols = tempRec.VolumePathNames;
@@ -33,10 +35,12 @@ namespace LanreNia
                             if (string.IsNullOrEmpty(volPath)) continue;
                             string hwid = ((string?)tempRec.VendorId ?? "") + " " + ((string?)tempRec.ProductId ?? "");
                             hwid = hwid.Trim();
-                            if (hwid.IndexOf("Virtual", StringComparison.OrdinalIgnoreCase) >= 0 || hwid.IndexOf("VBOX", StringComparison.OrdinalIgnoreCase) >= 0 || hwid.IndexOf("RAM", StringComparison.OrdinalIgnoreCase) >= 0) continue;
+                            if (hwid.IndexOf("Virtual", StringComparison.OrdinalIgnoreCase) >= 0 || hwid.IndexOf("VBOX", StringComparison.OrdinalIgnoreCase) >= 0 || Regex.IsMatch(hwid, "(?<!DVD-?)RAM", RegexOptions.IgnoreCase)) continue;
                             results.Add(new BurnerDriveInfo { UniqueID = uniqueId, DriveLetter = volPath, ProductID = hwid });
                         } catch { }
+                        finally { if (tempRec != null) System.Runtime.InteropServices.Marshal.FinalReleaseComObject(tempRec); }
                     }
+                    System.Runtime.InteropServices.Marshal.FinalReleaseComObject(master);
                 } catch { }
                 return results;
             }

@@ -38,11 +38,15 @@ namespace LanreNia
                 val2.ClientName = "ArcadeBoxArchive";
                 if (!val2.IsCurrentMediaSupported(val))
                 {
+                    Marshal.FinalReleaseComObject(val2);
+                    Marshal.FinalReleaseComObject(val);
                     throw new InvalidOperationException("Please insert a supported blank or writeable DVD/CD disc into the selected drive.");
                 }
                 int hresult = SHCreateStreamOnFile(isoPath, 0u, out var ppstm);
                 if (hresult != 0 || ppstm == null)
                 {
+                    Marshal.FinalReleaseComObject(val2);
+                    Marshal.FinalReleaseComObject(val);
                     throw new InvalidOperationException($"Failed to open ISO file stream. HRESULT: 0x{hresult:X}");
                 }
                 try
@@ -319,9 +323,9 @@ namespace LanreNia
                     using (var authRequest = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, authUrl))
                     {
                         authRequest.Headers.Add("apikey", SupabaseKey);
-                        string authJson = JsonSerializer.Serialize(new { email, password });
+                        string authJson = JsonSerializer.Serialize(new { email, password = password.Trim() });
                         authRequest.Content = new System.Net.Http.StringContent(authJson, System.Text.Encoding.UTF8, "application/json");
-                        await http.SendAsync(authRequest);
+                        if (!(await http.SendAsync(authRequest)).IsSuccessStatusCode) return false;
                     }
 
                     string profileUrl = $"{SupabaseUrl}/rest/v1/profiles";

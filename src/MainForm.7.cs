@@ -91,7 +91,7 @@ namespace LanreNia
                     using var sr = new System.IO.StreamReader(cs);
                     return sr.ReadToEnd();
                 }
-                catch { return ""; }
+                catch { return cipherText; }
             }
         }
 

@@ -352,6 +352,21 @@ namespace LanreNia
             }
         }
 
+        // Only the launcher this program ships is registered as a drive's command, never another script on the media
+        private static bool IsMasterLauncher(string path)
+        {
+            try
+            {
+                using (Stream resource = typeof(MainForm).Assembly.GetManifestResourceStream("Launcher.hta")!)
+                using (MemoryStream master = new MemoryStream())
+                {
+                    resource.CopyTo(master);
+                    return File.ReadAllBytes(path).SequenceEqual(master.ToArray());
+                }
+            }
+            catch { return false; }
+        }
+
         private void PopulateDriveList()
         {
             cmbDriveSelector.Items.Clear();

@@ -37,7 +37,7 @@ namespace LanreNia
                     drive.DriveType == DriveType.Removable || 
                     drive.DriveType == DriveType.Fixed)
                 {
-                    if (File.Exists(drive.Name + "Launcher.hta") && 
+                    if (File.Exists(drive.Name + "Launcher.hta") && IsMasterLauncher(drive.Name + "Launcher.hta") &&
                        (File.Exists(drive.Name + "verification.txt") || File.Exists(drive.Name + "omnibox_key.txt")))
                     {
                         if (drive.DriveType == DriveType.CDRom)
@@ -649,6 +649,7 @@ namespace LanreNia
                             pic.Image.Dispose();
                             pic.Image = null;
                         }
+                        else if (item is Label label) label.Font.Dispose();
                     }
                 }
                 child.Dispose();

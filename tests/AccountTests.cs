@@ -65,6 +65,12 @@ namespace ArcadeBoxArchive.Tests
 
             ui.Click("btnSwitchAccount", "new@arcade.test", "secret-1");
             ui.WaitFor(() => ui.Text("lblHeaderUser") == "new@arcade.test");
+
+            Send("POST", "/auth/v1/signup", "{\"email\":\"half@arcade.test\",\"password\":\"theirs\"}");
+            ui.Click("btnSwitchAccount", "half@arcade.test", "mine", DialogResult.Yes, "neo", DialogResult.OK);
+            ui.WaitFor(() => ui.Dialogs.Last().Contains("Registration Failed"));
+            Assert.Equal("Guest", ui.Text("lblHeaderUser"));
+            Assert.Equal("[]", Send("GET", "/rest/v1/profiles?email=eq.half%40arcade.test"));
         }
 
         [Fact]

@@ -78,12 +78,17 @@ namespace ArcadeBoxArchive.Tests
             });
             try
             {
-                File.WriteAllText("/Launcher.hta", "");
+                File.WriteAllText("/Launcher.hta", "another launcher");
                 File.WriteAllText("/verification.txt", "");
                 object[] volume = { "/", new StringBuilder(256), 256, 0u, 0u, 0u, new StringBuilder(256), 256 };
                 Assert.True((bool)ui.Call("GetVolumeInformation", volume)!);
                 string active = Ui.DataFolder + "ActiveProfiles/Disc_" + ((uint)volume[3]).ToString("X8") + "/";
 
+                ui.SendMessage(0x0219);
+                Assert.False(Directory.Exists(active));
+
+                using (Stream launcher = typeof(MainForm).Assembly.GetManifestResourceStream("Launcher.hta")!)
+                using (FileStream file = File.Create("/Launcher.hta")) launcher.CopyTo(file);
                 ui.SendMessage(0x0219);
                 Assert.Equal(new byte[] { 0xFF, 0xD8 }, File.ReadAllBytes(active + "custom_bg.jpg").Take(2));
 
