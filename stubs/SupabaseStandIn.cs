@@ -1,5 +1,5 @@
 /*
- * Stand-in for the Supabase project that SupabaseService (src/MainForm.6.cs) talks to, which is not on these machines.
+ * Stand-in for the Supabase project that SupabaseService (src/MainForm.Services.cs) talks to, which is not on these machines.
  * A small HTTP server on 127.0.0.1 serving only what the program calls: the profiles table (GET filtered by
  * email=ilike.X or email=eq.X, PATCH, insert), auth sign-up and password sign-in, and /purchase, a token store page
  * that never takes a payment. Profiles and passwords are kept in memory for as long as it runs.
