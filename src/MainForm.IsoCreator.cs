@@ -105,20 +105,20 @@ namespace LanreNia
                         resultStream.Stat(out var stat, 1);
                         // CopyTo writes 64-bit read and written counts into these buffers, so each
                         // needs 8 bytes.
-                        IntPtr ptrNull = System.Runtime.InteropServices.Marshal.AllocHGlobal(8);
-                        IntPtr ptrBytes = System.Runtime.InteropServices.Marshal.AllocHGlobal(8);
+                        IntPtr ptrBytesRead = System.Runtime.InteropServices.Marshal.AllocHGlobal(8);
+                        IntPtr ptrBytesWritten = System.Runtime.InteropServices.Marshal.AllocHGlobal(8);
                         
                         try 
                         {
-                            resultStream.CopyTo(outStream, stat.cbSize, ptrNull, ptrBytes);
+                            resultStream.CopyTo(outStream, stat.cbSize, ptrBytesRead, ptrBytesWritten);
                             // Commit flushes the written data to the file before the stream is
                             // released.
                             outStream.Commit(0);
                         }
                         finally
                         {
-                            System.Runtime.InteropServices.Marshal.FreeHGlobal(ptrNull);
-                            System.Runtime.InteropServices.Marshal.FreeHGlobal(ptrBytes);
+                            System.Runtime.InteropServices.Marshal.FreeHGlobal(ptrBytesRead);
+                            System.Runtime.InteropServices.Marshal.FreeHGlobal(ptrBytesWritten);
                         }
                     }
                     finally

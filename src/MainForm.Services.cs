@@ -25,39 +25,39 @@ namespace LanreNia
                 {
                     throw new FileNotFoundException("Selected ISO file was not found.", isoPath);
                 }
-                Type type = Type.GetTypeFromProgID("IMAPI2.MsftDiscRecorder2");
-                Type type2 = Type.GetTypeFromProgID("IMAPI2.MsftDiscFormat2Data");
-                if (type == null || type2 == null)
+                Type recorderType = Type.GetTypeFromProgID("IMAPI2.MsftDiscRecorder2");
+                Type formatType = Type.GetTypeFromProgID("IMAPI2.MsftDiscFormat2Data");
+                if (recorderType == null || formatType == null)
                 {
                     throw new PlatformNotSupportedException("IMAPI2 optical burning engine is not available on this system.");
                 }
-                dynamic val = Activator.CreateInstance(type);
-                val.InitializeDiscRecorder(uniqueDeviceID);
-                dynamic val2 = Activator.CreateInstance(type2);
-                val2.Recorder = val;
-                val2.ClientName = "ArcadeBoxArchive";
-                if (!val2.IsCurrentMediaSupported(val))
+                dynamic recorder = Activator.CreateInstance(recorderType);
+                recorder.InitializeDiscRecorder(uniqueDeviceID);
+                dynamic dataWriter = Activator.CreateInstance(formatType);
+                dataWriter.Recorder = recorder;
+                dataWriter.ClientName = "ArcadeBoxArchive";
+                if (!dataWriter.IsCurrentMediaSupported(recorder))
                 {
-                    Marshal.FinalReleaseComObject(val2);
-                    Marshal.FinalReleaseComObject(val);
+                    Marshal.FinalReleaseComObject(dataWriter);
+                    Marshal.FinalReleaseComObject(recorder);
                     throw new InvalidOperationException("Please insert a supported blank or writeable DVD/CD disc into the selected drive.");
                 }
-                int hresult = SHCreateStreamOnFile(isoPath, 0u, out var ppstm);
-                if (hresult != 0 || ppstm == null)
+                int hr = SHCreateStreamOnFile(isoPath, 0u, out var isoStream);
+                if (hr != 0 || isoStream == null)
                 {
-                    Marshal.FinalReleaseComObject(val2);
-                    Marshal.FinalReleaseComObject(val);
-                    throw new InvalidOperationException($"Failed to open ISO file stream. HRESULT: 0x{hresult:X}");
+                    Marshal.FinalReleaseComObject(dataWriter);
+                    Marshal.FinalReleaseComObject(recorder);
+                    throw new InvalidOperationException($"Failed to open ISO file stream. HRESULT: 0x{hr:X}");
                 }
                 try
                 {
-                    val2.Write(ppstm);
+                    dataWriter.Write(isoStream);
                 }
                 finally
                 {
-                    Marshal.FinalReleaseComObject(ppstm);
-                    Marshal.FinalReleaseComObject(val2);
-                    Marshal.FinalReleaseComObject(val);
+                    Marshal.FinalReleaseComObject(isoStream);
+                    Marshal.FinalReleaseComObject(dataWriter);
+                    Marshal.FinalReleaseComObject(recorder);
                 }
             }
 
@@ -121,8 +121,7 @@ namespace LanreNia
                     mainPanel.Controls.Add(lblTitle);
                     mainPanel.Controls.Add(lblMessage);
 
-                    int dynamicHeight = Math.Max(220, lblMessage.Bottom + 65);
-                    dlg.Height = dynamicHeight;
+                    dlg.Height = Math.Max(220, lblMessage.Bottom + 65);
 
                     using (System.Drawing.Drawing2D.GraphicsPath path = CustomPaintHelper.GetRoundedPath(new Rectangle(0, 0, dlg.Width, dlg.Height), 18))
                     {
@@ -329,14 +328,14 @@ namespace LanreNia
                     }
 
                     string profileUrl = $"{SupabaseUrl}/rest/v1/profiles";
-                    using (var authRequest = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, profileUrl))
+                    using (var profileRequest = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, profileUrl))
                     {
-                        authRequest.Headers.Add("apikey", SupabaseKey);
-                        authRequest.Headers.Add("Authorization", $"Bearer {SupabaseKey}");
-                        authRequest.Headers.Add("Prefer", "return=minimal");
+                        profileRequest.Headers.Add("apikey", SupabaseKey);
+                        profileRequest.Headers.Add("Authorization", $"Bearer {SupabaseKey}");
+                        profileRequest.Headers.Add("Prefer", "return=minimal");
                         string json = JsonSerializer.Serialize(new { id, username, email, mac_address = mac, total_tokens = totalTokens, preferred_language = lang });
-                        authRequest.Content = new System.Net.Http.StringContent(json, System.Text.Encoding.UTF8, "application/json");
-                        var response = await http.SendAsync(authRequest);
+                        profileRequest.Content = new System.Net.Http.StringContent(json, System.Text.Encoding.UTF8, "application/json");
+                        var response = await http.SendAsync(profileRequest);
                         return response.IsSuccessStatusCode;
                     }
                 }
