@@ -151,13 +151,13 @@ namespace LanreNia
         {
             try
             {
-                string driveName = driveRoot.Substring(0, 1).ToUpper();
-                string rootPath = driveName + ":\\";
+                string driveLetter = driveRoot.Substring(0, 1).ToUpper();
+                string rootPath = driveLetter + ":\\";
                 string htaPath = rootPath + "Launcher.hta";
                 string commandValue = "\"C:\\Windows\\System32\\mshta.exe\" \"" + htaPath + "\"";
 
                 // 1. MS Shell Explorer DriveIcons key
-                string driveIconKeyPath = @"Software\Microsoft\Windows\CurrentVersion\Explorer\DriveIcons\" + driveName;
+                string driveIconKeyPath = @"Software\Microsoft\Windows\CurrentVersion\Explorer\DriveIcons\" + driveLetter;
 
                 // 2. Set DefaultLabel subkey
                 using (var labelKey = Registry.CurrentUser.CreateSubKey(driveIconKeyPath + @"\DefaultLabel"))
@@ -181,7 +181,7 @@ namespace LanreNia
                 }
 
                 // 5. Vista+ Applications key
-                string appDriveKeyPath = @"Software\Classes\Applications\Explorer.exe\Drives\" + driveName;
+                string appDriveKeyPath = @"Software\Classes\Applications\Explorer.exe\Drives\" + driveLetter;
                 using (var shell = Registry.CurrentUser.CreateSubKey(appDriveKeyPath + @"\shell"))
                 {
                     shell?.SetValue("", "open");
@@ -209,8 +209,8 @@ namespace LanreNia
         {
             try
             {
-                string driveName = driveRoot.Substring(0, 1).ToUpper();
-                string rootPath = driveName + ":\\";
+                string driveLetter = driveRoot.Substring(0, 1).ToUpper();
+                string rootPath = driveLetter + ":\\";
                 string htaPath = rootPath + "Launcher.hta";
                 string commandValue = "\"C:\\Windows\\System32\\mshta.exe\" \"" + htaPath + "\"";
 
@@ -218,7 +218,7 @@ namespace LanreNia
                 ApplyVirtualDriveCustomization(driveRoot, title, iconPath);
 
                 // 1. Apply deep OS drive mapping write to MountPoints2\E (Legacy drive letter path)
-                string mountPointKeyPath = @"Software\Microsoft\Windows\CurrentVersion\Explorer\MountPoints2\" + driveName;
+                string mountPointKeyPath = @"Software\Microsoft\Windows\CurrentVersion\Explorer\MountPoints2\" + driveLetter;
                 using (var mpKey = Registry.CurrentUser.CreateSubKey(mountPointKeyPath))
                 {
                     if (mpKey != null)
