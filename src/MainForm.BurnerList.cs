@@ -9,8 +9,8 @@ namespace LanreNia
     {
         
 
-// ==========================================
-        // DIRECT NATIVE COM BURNER ENGINE (Zero External EXEs)
+        // ==========================================
+        // DIRECT NATIVE COM BURNER ENGINE
         // ==========================================
         public static partial class NativeDiscBurner
         {
@@ -18,9 +18,9 @@ namespace LanreNia
             {
                 var results = new List<BurnerDriveInfo>(); try
                 {
-                    Type? masterType = Type.GetTypeFromProgID("IMAPI2.MsftDiscMaster2") as Type; if (masterType == null) return results;
+                    Type? masterType = Type.GetTypeFromProgID("IMAPI2.MsftDiscMaster2"); if (masterType == null) return results;
                     dynamic master = Activator.CreateInstance(masterType)!;
-                    Type? recType = Type.GetTypeFromProgID("IMAPI2.MsftDiscRecorder2") as Type;
+                    Type? recType = Type.GetTypeFromProgID("IMAPI2.MsftDiscRecorder2");
                     foreach (dynamic uid in master)
                     {
                         string uniqueId = (string)uid;

@@ -58,8 +58,7 @@ namespace LanreNia {
 
         private void btnResetEditGame_Click(object sender, EventArgs e) {
             if (!string.IsNullOrEmpty(editingDiscID)) {
-                string gName = txtEditTitle.Text.Trim();
-                ResetSingleGameProfile(editingDiscID, gName);
+                ResetSingleGameProfile(editingDiscID, txtEditTitle.Text.Trim());
                 pnlEditModal.Visible = false;
             }
         }

@@ -102,7 +102,7 @@ namespace LanreNia
             {
                 try
                 {
-                    if (chkScenarioA.Checked | chkScenarioB.Checked)
+                    if (chkScenarioA.Checked || chkScenarioB.Checked)
                     {
                         foreach (var drive in DriveInfo.GetDrives())
                         {
@@ -120,8 +120,7 @@ namespace LanreNia
                                     var images = Directory.GetFiles(d, "*.iso", SearchOption.TopDirectoryOnly);
                                     if (images.Length > 0)
                                     {
-                                        string img = images[0];
-                                        RunHiddenPowerShell("Mount-DiskImage -LiteralPath '" + EscapePowerShellSingleQuoted(img) + "' -StorageType ISO -ErrorAction SilentlyContinue");
+                                        RunHiddenPowerShell("Mount-DiskImage -LiteralPath '" + EscapePowerShellSingleQuoted(images[0]) + "' -StorageType ISO -ErrorAction SilentlyContinue");
                                     }
                                 }
                                 else if (!isReady)
