@@ -37,32 +37,17 @@ namespace LanreNia
             pnlEditModal = new GlassPanel { CornerRadius = 16, FillColor = Color.FromArgb(230, 34, 27, 53), BorderColor = Color.FromArgb(140, 222, 76, 167) };
 
             pnlTabSetup = new GlassPanel { CornerRadius = 0, FillColor = Color.Transparent, BorderColor = Color.Transparent };
-            cmbDriveSelector = new ComboBox();
-            btnRefreshDrives = new GlassButton { CornerRadius = 12 };
-            btnScanDrive = new GlassButton { CornerRadius = 12 };
-            btnGenerateISO = new GlassButton { CornerRadius = 14 };
 
             pnlWizardStep1 = new GlassPanel { CornerRadius = 16, FillColor = Color.FromArgb(150, 34, 27, 53), BorderColor = Color.FromArgb(80, 112, 120, 209) };
             pnlWizardStep2 = new GlassPanel { CornerRadius = 16, FillColor = Color.FromArgb(150, 34, 27, 53), BorderColor = Color.FromArgb(80, 112, 120, 209) };
 
             pnlTabTokens = new GlassPanel { CornerRadius = 0, FillColor = Color.Transparent, BorderColor = Color.Transparent };
-            lblTokenCountLarge = new Label();
-            btnRefreshVault = new GlassButton { CornerRadius = 14 };
-            btnBuyTokens = new GlassButton { CornerRadius = 14 };
             picTokenDisplayArt = new PictureBox();
 
             pnlTabProfile = new GlassPanel { CornerRadius = 0, FillColor = Color.Transparent, BorderColor = Color.Transparent };
-            btnChangeAvatar = new GlassButton { CornerRadius = 14 };
-            btnSwitchAccount = new GlassButton { CornerRadius = 14 };
-            btnExportVault = new GlassButton { CornerRadius = 14 };
 
             pnlTabSettings = new GlassPanel { CornerRadius = 0, FillColor = Color.Transparent, BorderColor = Color.Transparent };
-            lblStorageUsage = new Label();
-            btnWipeEntireLibrary = new GlassButton { CornerRadius = 14 };
             cmbProfileLanguage = new ComboBox();
-            chkScenarioA = new CheckBox();
-            chkScenarioB = new CheckBox();
-            btnDeployTaskScript = new GlassButton { CornerRadius = 14 };
             
             notifyIcon = new NotifyIcon { Text = "ArcadeBox Archive - Background Listener", Visible = true };
             notifyIcon.DoubleClick += notifyIcon_DoubleClick!;
